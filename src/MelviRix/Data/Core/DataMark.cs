@@ -1,0 +1,6 @@
+namespace MelviRix.Data.Core
+{
+    public class DataMark
+    {
+    }
+}

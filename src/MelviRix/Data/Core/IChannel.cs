@@ -1,0 +1,10 @@
+using System.Collections;
+
+namespace MelviRix.Data.Core
+{
+    public interface IChannel
+    {
+        void CompressData();
+        IList GetDataList();
+    }
+}
