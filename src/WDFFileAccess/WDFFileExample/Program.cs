@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MelviRix.Data.WDFFile;
 
 namespace MelviRix.Data.WDFFile.Example
 {
