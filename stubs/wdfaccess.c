@@ -110,10 +110,10 @@ int WdfGetTraceNumber(File *f, uint32_t *traceNumber)
 
 int WdfGetTraceBlockNumber(File *f, uint32_t trace, uint32_t *blockNumber)
 {
-    Record *r;
-    int e = find(f, trace, 0, &r);
-    if (e == OK) *blockNumber = f->blocks;
-    return e;
+    if (!f) return ERR_InvalidHandle;
+    if (trace >= f->traces) return ERR_ParamBoundary;
+    *blockNumber = f->blocks;
+    return OK;
 }
 
 #define STRING_GETTER(fn, field) \
