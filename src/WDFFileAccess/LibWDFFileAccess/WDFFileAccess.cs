@@ -462,9 +462,8 @@ namespace MelviRix.Data.WDFFile
                 }
                 if (ret == WDFResultKind.WDF_OK)
                 {
-                    long tags2 = 0;
                     maxDataNum = (int)blockSize;
-                    CreateChannels(tags, tags2, start, hResolution, maxDataNum, dataStatusExist, fastMode);
+                    CreateChannels(tags, 0, start, hResolution, maxDataNum, dataStatusExist, fastMode);
                     for (int i = 0; i < channels.Count; i++)
                     {
                         FastChannelData fcd = channels[i] as FastChannelData;
