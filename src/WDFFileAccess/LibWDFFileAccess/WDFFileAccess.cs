@@ -572,7 +572,7 @@ namespace MelviRix.Data.WDFFile
         
         public double GetScale()
         {
-            return (double)this.TagNum;
+            return this.TagNum;
         }
         #endregion
     }
